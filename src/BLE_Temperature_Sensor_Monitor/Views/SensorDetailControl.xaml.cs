@@ -26,7 +26,7 @@ namespace BLE_Temperature_Sensor_Monitor.Views
         public event EventHandler<Sensor_Data_View_Model>? Need_To_Delete_Sensor_Logger;
 
         /// <summary>
-        /// Item1 is the sensor and Item2 the level: Reset_All_Sensor_Calibration_Values from Reset
+        /// Item1 is the sensor and Item2 the level: Reset_Calibration from Reset
         /// ALL, or the byte held in a Save button's Tag.
         /// </summary>
         public event EventHandler<Tuple<Sensor_Data_View_Model, Calibration_Sample_Type_Enum>>? Need_To_Calibrate_Sensor;
@@ -157,7 +157,7 @@ namespace BLE_Temperature_Sensor_Monitor.Views
         private void Reset_Calibration_Click( object sender, RoutedEventArgs e )
         {
             if( this.Current_Sensor != null )
-                this.Need_To_Calibrate_Sensor?.Invoke(this, new Tuple<Sensor_Data_View_Model, Calibration_Sample_Type_Enum>( this.Current_Sensor, Calibration_Sample_Type_Enum.Reset_All_Sensor_Calibration_Values ) );
+                this.Need_To_Calibrate_Sensor?.Invoke(this, new Tuple<Sensor_Data_View_Model, Calibration_Sample_Type_Enum>( this.Current_Sensor, Calibration_Sample_Type_Enum.Reset_Calibration ) );
         }
 
         //Each calibration level's "Save" button: Tag holds the level -> that sensor's calibration command.
