@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.IO.Ports;
 using System.Windows;
 using System.Windows.Media;
@@ -140,6 +141,10 @@ namespace BLE_Temperature_Sensor_Monitor
             Pending_Command = null;
             Last_Message_Time = DateTime.MinValue;
             View_Model.Is_Port_Open = true;
+            foreach (var Sensor in View_Model.Sensors)
+            {
+                Sensor.Reset_Live_Data();
+            }
             Set_GUI(Set_GUI_Options_Enum.Set_GUI_While_Apllication_Is_Connected_To_Device_Communication_Is_Not_Active);
 
             if (View_Model.Auto_Sync)
@@ -333,12 +338,160 @@ namespace BLE_Temperature_Sensor_Monitor
                     case Communication_Messages_Types_Enum.SUCCSESSFULLY_DELETE_SENSOR_LOGGER_MESSAGE:
                     case Communication_Messages_Types_Enum.SUCCSESSFULLY_TURN_OFF_SENSOR_MESSAGE:
                     case Communication_Messages_Types_Enum.SENSOR_LOW_BATTERY_EVENT_MESSAGE:
-                        // The sensors' messages: handled with the sensors' views.
+                        Handle_Sensor_Message(Message_Type, Fields);
                         break;
                 }
             }
             catch
             {
+            }
+        }
+
+        // Each sensor message adds a row to the Events of the sensor that holds its MAC; a MAC that no
+        // sensor holds drops the message.
+        private void Handle_Sensor_Message(Communication_Messages_Types_Enum Message_Type, List<string> Fields)
+        {
+            var Sensor = View_Model.Get_Sensor_By_MAC(Fields[1]);
+            if (Sensor == null)
+            {
+                return;
+            }
+
+            var Event = new Sensor_Event_Object { Event_Type = Message_Type, MAC = Fields[1] };
+            switch (Message_Type)
+            {
+                case Communication_Messages_Types_Enum.SENSOR_VALUES_PERIODIC_REPORT_MESSAGE:
+                case Communication_Messages_Types_Enum.SENSOR_LOGGER_DATA_MESSAGE:
+                    Event.Temperature = Fields[2];
+                    Event.Humidity = Fields[3];
+                    Event.Battery_Voltage = Fields[4];
+                    Event.TimeStamp = Fields[5];
+                    Event.Refernce_Number = Fields[6];
+                    Event.Version = Fields[7];
+                    Event.RSSI = Fields[8];
+                    if (Message_Type == Communication_Messages_Types_Enum.SENSOR_VALUES_PERIODIC_REPORT_MESSAGE)
+                    {
+                        Sensor.Temperature = Event.Temperature;
+                        Sensor.Humidity = Event.Humidity;
+                        Sensor.Battery_Voltage = Event.Battery_Voltage;
+                        Sensor.RSSI = Event.RSSI;
+                        Sensor.Try_To_Update_Errors_Counter(Event.Refernce_Number);
+                    }
+                    else
+                    {
+                        Send_Command(Commands_Builder.Get_Logger_ACK_Command(View_Model.Device_ID, Event.MAC,
+                            Convert.ToUInt16(Event.Refernce_Number), Convert.ToUInt32(Event.TimeStamp)));
+                    }
+                    break;
+
+                case Communication_Messages_Types_Enum.SENSOR_CONNECTED_EVENT_MESSAGE:
+                    Sensor.Is_Connected = true;
+                    break;
+
+                case Communication_Messages_Types_Enum.SENSOR_DISCONNECTED_EVENT_MESSAGE:
+                    Sensor.Is_Connected = false;
+                    break;
+
+                case Communication_Messages_Types_Enum.SENSOR_CALIBRATION_VALUES_MESSAGE:
+                    Sensor.Calibration_Bitmask = Convert.ToByte(Fields[2]);
+                    Sensor.Calibration_TimeStamp = Global_Functions.Get_Date_Time_From_Seconds_Since_2010(Convert.ToUInt32(Fields[3]));
+                    Sensor.Temperature_Calibration_Level_Lowest = Convert.ToDecimal(Fields[4]) / 10;
+                    Sensor.Temperature_Calibration_Level_Higest = Convert.ToDecimal(Fields[5]) / 10;
+                    Sensor.Humidity_Calibration_Level_Lowest = Convert.ToDecimal(Fields[6]) / 10;
+                    Sensor.Humidity_Calibration_Level_Higest = Convert.ToDecimal(Fields[7]) / 10;
+                    Event.Calibration_Status = Sensor.Calibration_Bitmask;
+                    break;
+            }
+            Sensor.Events.Add(Event);
+        }
+
+        #endregion
+
+        #region SENSORS_COMMANDS
+
+        private void Sensor_Detail_Need_To_Send_Sensor_Settings(object sender, Sensor_Data_View_Model Sensor)
+        {
+            Send_Command(Commands_Builder.Get_Save_Specific_Sensor_Settings_Command(View_Model.Device_ID, Sensor.Get_Settings_Obj()));
+        }
+
+        private void Sensor_Detail_Need_To_Turn_Off_Sensor(object sender, Sensor_Data_View_Model Sensor)
+        {
+            Send_Command(Commands_Builder.Get_Turn_Off_The_Sensor_Command(View_Model.Device_ID, Sensor.MAC_Text));
+        }
+
+        private void Sensor_Detail_Need_To_Read_Sensor_Calibration_Values(object sender, Sensor_Data_View_Model Sensor)
+        {
+            Send_Command(Commands_Builder.Get_Read_Sensor_Calibration_Values_Command(View_Model.Device_ID, Sensor.MAC_Text));
+        }
+
+        private void Sensor_Detail_Need_To_Blink_Sensor_LED(object sender, Sensor_Data_View_Model Sensor)
+        {
+            Send_Command(Commands_Builder.Get_Blink_Sensor_LED_Command(View_Model.Device_ID, Sensor.MAC_Text));
+        }
+
+        private void Sensor_Detail_Need_To_Delete_Sensor_Logger(object sender, Sensor_Data_View_Model Sensor)
+        {
+            Send_Command(Commands_Builder.Get_Delete_Sensor_Logger_Command(View_Model.Device_ID, Sensor.MAC_Text));
+        }
+
+        private void Sensor_Detail_Need_To_Calibrate_Sensor(object sender, Tuple<Sensor_Data_View_Model, Calibration_Sample_Type_Enum> Request)
+        {
+            Send_Command(Commands_Builder.Get_Calibrate_Sensor_Command(View_Model.Device_ID, Request.Item1.Get_Calibration_Object(Request.Item2)));
+        }
+
+        #endregion
+
+        #region EVENTS_LOG
+
+        private void Save_Events_Log_Click(object sender, RoutedEventArgs e)
+        {
+            var Dialog = new Microsoft.Win32.SaveFileDialog { Filter = "Text Files (*.txt)|*.txt|All Files (*.*)|*.*" };
+            if (Dialog.ShowDialog(this) != true)
+            {
+                return;
+            }
+
+            try
+            {
+                var Lines = new List<string>();
+                foreach (var Sensor in View_Model.Sensors)
+                {
+                    foreach (var Event in Sensor.Events)
+                    {
+                        Lines.Add(Global_Functions.Get_Sensor_Event_As_String(Sensor.Sensor_ID, Event));
+                    }
+                }
+                File.WriteAllLines(Dialog.FileName, Lines);
+            }
+            catch
+            {
+                Show_Toast("Unable To Save " + Dialog.FileName, Brushes.OrangeRed);
+            }
+        }
+
+        private void Load_Events_Log_Click(object sender, RoutedEventArgs e)
+        {
+            var Dialog = new Microsoft.Win32.OpenFileDialog { Filter = "Text Files (*.txt)|*.txt|All Files (*.*)|*.*" };
+            if (Dialog.ShowDialog(this) != true)
+            {
+                return;
+            }
+
+            try
+            {
+                foreach (var Line in File.ReadAllLines(Dialog.FileName))
+                {
+                    byte Sensor_ID = 0;
+                    Sensor_Event_Object Event = null;
+                    if (Global_Functions.Get_Sensor_Event_From_String(Line, ref Sensor_ID, ref Event))
+                    {
+                        View_Model.Get_Sensor_By_ID(Sensor_ID)?.Events.Add(Event);
+                    }
+                }
+            }
+            catch
+            {
+                Show_Toast("Unable To Load " + Dialog.FileName, Brushes.OrangeRed);
             }
         }
 
