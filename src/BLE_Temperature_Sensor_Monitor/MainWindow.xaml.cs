@@ -43,6 +43,7 @@ namespace BLE_Temperature_Sensor_Monitor
         private readonly DispatcherTimer Main_Timer;
         private readonly Queue<Command_Object> Commands_Queue = new Queue<Command_Object>();
         private SerialPort Port_Connection;
+        private Version_Upgrade_Manager Upgrade_Manager;
         private Command_Object Pending_Command;
         private int Pending_Command_Tries;
         private DateTime Pending_Command_Last_Sent;
@@ -167,6 +168,11 @@ namespace BLE_Temperature_Sensor_Monitor
             Port_Connection = null;
             Commands_Queue.Clear();
             Pending_Command = null;
+            if (Enet3_Manager.Process_Version_Upgrade_Protocol)
+            {
+                Enet3_Manager.Stop_Version_Upgrade();
+                View_Model.DFU_Progress_Visibility = Visibility.Collapsed;
+            }
             View_Model.Is_Port_Open = false;
             Set_GUI(Set_GUI_Options_Enum.Set_GUI_While_Apllication_Is_Not_Connected_To_Device);
         }
@@ -196,7 +202,14 @@ namespace BLE_Temperature_Sensor_Monitor
             while (Enet3_Manager.Process_Enet_Manager(Port_Connection))
             {
                 Last_Message_Time = DateTime.Now;
-                Handle_Incoming_Message();
+                if (Enet3_Manager.Process_Version_Upgrade_Protocol)
+                {
+                    Handle_Block_Request();
+                }
+                else
+                {
+                    Handle_Incoming_Message();
+                }
             }
 
             Process_Commands_Queue();
@@ -492,6 +505,66 @@ namespace BLE_Temperature_Sensor_Monitor
             catch
             {
                 Show_Toast("Unable To Load " + Dialog.FileName, Brushes.OrangeRed);
+            }
+        }
+
+        #endregion
+
+        #region VERSION_UPGRADE
+
+        private void Open_Version_File_Click(object sender, RoutedEventArgs e)
+        {
+            var Dialog = new Microsoft.Win32.OpenFileDialog { Filter = "Version Files (*.ini;*.ncr)|*.ini;*.ncr" };
+            if (Dialog.ShowDialog(this) != true)
+            {
+                return;
+            }
+
+            var Manager = new Version_Upgrade_Manager(Dialog.FileName);
+            if (!Manager.Is_File_Valid)
+            {
+                Show_Toast("Version File Is Not Valid", Brushes.OrangeRed);
+                return;
+            }
+
+            Upgrade_Manager = Manager;
+            View_Model.Available_Versions.Clear();
+            foreach (var Section_Name in Manager.Get_Sections_Names_List())
+            {
+                View_Model.Available_Versions.Add(Section_Name);
+            }
+            View_Model.Selected_Version = View_Model.Available_Versions[0];
+        }
+
+        private void Start_Upgrade_Click(object sender, RoutedEventArgs e)
+        {
+            if (!View_Model.Is_Port_Open || Upgrade_Manager == null || string.IsNullOrEmpty(View_Model.Selected_Version))
+            {
+                Show_Toast("Open A Version File And Choose A Version", Brushes.OrangeRed);
+                return;
+            }
+
+            Send_Command(Commands_Builder.Get_Start_DFU_Command(View_Model.Device_ID));
+            Enet3_Manager.Start_Version_Upgrade();
+            View_Model.DFU_Progress_Percent = 0;
+            View_Model.DFU_Progress_Visibility = Visibility.Visible;
+        }
+
+        // In upgrade mode each message is the device's block request '{' BlockID-high BlockID-low '}'.
+        private void Handle_Block_Request()
+        {
+            var Request = Enet3_Manager.Incoming_Data_Buffer;
+            UInt16 Block_ID = (UInt16)(Request[1] * 256 + Request[2]);
+
+            Enet3_Manager.Send_Version_Upgrade_Array(Upgrade_Manager.Get_Block_Data(Block_ID, View_Model.Selected_Version), Port_Connection);
+            View_Model.DFU_Progress_Percent = Upgrade_Manager.Calculate_Progress_Percentage(Block_ID, View_Model.Selected_Version);
+            Enet3_Manager.Reset_Communication();
+
+            if (Block_ID == 65535)
+            {
+                Enet3_Manager.Stop_Version_Upgrade();
+                View_Model.DFU_Progress_Visibility = Visibility.Collapsed;
+                Show_Toast("Version Upgrade Finished", Brushes.LimeGreen);
             }
         }
 
