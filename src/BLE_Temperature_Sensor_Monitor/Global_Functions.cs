@@ -238,7 +238,7 @@ namespace BLE_Temperature_Sensor_Monitor
                         Sensor_ID = Convert.ToByte(Event_Arr[Arr_Index++]);
                         if (Sensor_ID == 1 || Sensor_ID == 2 || Sensor_ID == 3 || Sensor_ID == 4 || Sensor_ID == 5 || Sensor_ID == 6)
                         {
-                            Event.Event_DateTime = DateTime.ParseExact(Event_Arr[Arr_Index++], "dd/MM/yyyy HH:mm:ss:fff", null);
+                            Event.Event_DateTime = DateTime.ParseExact(Event_Arr[Arr_Index++], "dd/MM/yyyy HH:mm:ss:fff", System.Globalization.CultureInfo.InvariantCulture);
                             Event.Event_Type = (Communication_Messages_Types_Enum)Convert.ToByte(Event_Arr[Arr_Index++]);
                             Event.MAC = Event_Arr[Arr_Index++];
 

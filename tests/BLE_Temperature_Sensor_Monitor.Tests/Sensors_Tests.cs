@@ -119,6 +119,19 @@ public class Sensors_Tests
         Assert.Equal(Report.Event_DateTime, Read.Event_DateTime);
         Assert.Equal(Line, Global_Functions.Get_Sensor_Event_As_String(Sensor_ID, Read));
 
+        var Culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("th-TH"); // Thai Buddhist calendar
+        try
+        {
+            Read = null;
+            Assert.True(Global_Functions.Get_Sensor_Event_From_String(Line, ref Sensor_ID, ref Read));
+            Assert.Equal(Report.Event_DateTime, Read.Event_DateTime);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = Culture;
+        }
+
         var Connected = new Sensor_Event_Object { Event_Type = Communication_Messages_Types_Enum.SENSOR_CONNECTED_EVENT_MESSAGE, MAC = MAC };
         Read = null;
         Assert.True(Global_Functions.Get_Sensor_Event_From_String(Global_Functions.Get_Sensor_Event_As_String(2, Connected), ref Sensor_ID, ref Read));
