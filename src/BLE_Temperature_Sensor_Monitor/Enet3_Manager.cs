@@ -78,6 +78,7 @@ namespace BLE_Temperature_Sensor_Monitor
                                     continue;
                                 }
 
+                                Current_In_Message_CRC = 0;
                                 LED_RX_ON_TIMER = 5;
 
                                 return true;
