@@ -27,7 +27,7 @@ namespace BLE_Temperature_Sensor_Monitor
             }
             catch
             {
-                return (byte)0;
+                return System.Windows.DependencyProperty.UnsetValue;
             }
         }
     }
