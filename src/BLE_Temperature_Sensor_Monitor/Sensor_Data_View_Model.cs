@@ -32,7 +32,7 @@ namespace BLE_Temperature_Sensor_Monitor
 
         public bool Is_Connected_To_Hub { set { _isConnectedToHub = value; Raise("Is_Connected_To_Hub"); } get { return _isConnectedToHub; } }
 
-        public byte Sensor_ID { set { _sensorID = value; Raise("Sensor_ID"); Raise("Display_Name"); } get { return _sensorID; } }
+        public byte Sensor_ID { set { _sensorID = value; Raise("Sensor_ID"); Raise("Display_Name"); Raise("Group_Title"); } get { return _sensorID; } }
 
         public byte Calibration_Bitmask { set { _calibrationBitmask = value; Raise("Calibration_Bitmask"); } get { return _calibrationBitmask; } }
 
