@@ -101,11 +101,11 @@ namespace BLE_Temperature_Sensor_Monitor
                 {
                     if (Update_Object_Data(WorkingIniPath))
                     {
-                        if (DeleteTempFile)
-                        {
-                            File.Delete(WorkingIniPath);
-                        }
                         Is_File_Valid = true;
+                    }
+                    if (DeleteTempFile)
+                    {
+                        File.Delete(WorkingIniPath);
                     }
                 }
             }
@@ -403,11 +403,11 @@ namespace BLE_Temperature_Sensor_Monitor
                 did.Key = System.Text.Encoding.ASCII.GetBytes(password);
                 did.IV = System.Text.Encoding.ASCII.GetBytes(password);
 
-                FileStream fsread = new FileStream(InputFilename, FileMode.Open, FileAccess.Read);
+                using FileStream fsread = new FileStream(InputFilename, FileMode.Open, FileAccess.Read);
                 ICryptoTransform desdecrypt = did.CreateDecryptor();
-                CryptoStream cryptostreamDecr = new CryptoStream(fsread, desdecrypt, CryptoStreamMode.Read);
+                using CryptoStream cryptostreamDecr = new CryptoStream(fsread, desdecrypt, CryptoStreamMode.Read);
 
-                StreamWriter fsDecrypted = new StreamWriter(OutputFilename);
+                using StreamWriter fsDecrypted = new StreamWriter(OutputFilename);
                 StreamReader fs2 = new StreamReader(cryptostreamDecr);
 
                 fsDecrypted.Write(fs2.ReadToEnd());
