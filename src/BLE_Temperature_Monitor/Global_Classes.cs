@@ -121,7 +121,7 @@ namespace BLE_Temperature_Monitor
             Adv_Time_Interval = 1000;
             Adv_TX_Power = 1;
             Device_ID = 0x40;
-            Settings_Version = (byte)1;
+            Settings_Version = 1;
             Sensors_Periodic_Report_Time_Interval = 0;
             Total_Retries_Before_Report_Disconnected = 3;
             Battery_Minimal_Value_To_Send_Event = 0;

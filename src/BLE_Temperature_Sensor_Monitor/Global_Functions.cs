@@ -200,7 +200,7 @@ namespace BLE_Temperature_Sensor_Monitor
             if (Event != null)
             {
                 return string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10}",
-                Convert.ToByte(Sensor_ID).ToString(),
+                Sensor_ID.ToString(),
                     Get_DateTime_As_String(Event.Event_DateTime),
                     Convert.ToByte(Event.Event_Type).ToString(),
                     Event.MAC,
