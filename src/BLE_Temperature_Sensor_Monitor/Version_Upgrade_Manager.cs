@@ -395,7 +395,6 @@ namespace BLE_Temperature_Sensor_Monitor
         {
             try
             {
-                string InputFilename = Original_File_Path;
                 string OutputFilename = Path.GetTempPath() + "\\TempVersion.INI";
                 string password = "CHANGEME";
 
@@ -403,7 +402,7 @@ namespace BLE_Temperature_Sensor_Monitor
                 did.Key = System.Text.Encoding.ASCII.GetBytes(password);
                 did.IV = System.Text.Encoding.ASCII.GetBytes(password);
 
-                using FileStream fsread = new FileStream(InputFilename, FileMode.Open, FileAccess.Read);
+                using FileStream fsread = new FileStream(Original_File_Path, FileMode.Open, FileAccess.Read);
                 ICryptoTransform desdecrypt = did.CreateDecryptor();
                 using CryptoStream cryptostreamDecr = new CryptoStream(fsread, desdecrypt, CryptoStreamMode.Read);
 
