@@ -398,18 +398,18 @@ namespace BLE_Temperature_Sensor_Monitor
                 string OutputFilename = Path.GetTempPath() + "\\TempVersion.INI";
                 string password = "CHANGEME";
 
-                DESCryptoServiceProvider did = new DESCryptoServiceProvider();
-                did.Key = System.Text.Encoding.ASCII.GetBytes(password);
-                did.IV = System.Text.Encoding.ASCII.GetBytes(password);
+                DESCryptoServiceProvider des = new DESCryptoServiceProvider();
+                des.Key = System.Text.Encoding.ASCII.GetBytes(password);
+                des.IV = System.Text.Encoding.ASCII.GetBytes(password);
 
                 using FileStream fsread = new FileStream(Original_File_Path, FileMode.Open, FileAccess.Read);
-                ICryptoTransform desdecrypt = did.CreateDecryptor();
+                ICryptoTransform desdecrypt = des.CreateDecryptor();
                 using CryptoStream cryptostreamDecr = new CryptoStream(fsread, desdecrypt, CryptoStreamMode.Read);
 
                 using StreamWriter fsDecrypted = new StreamWriter(OutputFilename);
-                StreamReader fs2 = new StreamReader(cryptostreamDecr);
+                StreamReader srDecrypted = new StreamReader(cryptostreamDecr);
 
-                fsDecrypted.Write(fs2.ReadToEnd());
+                fsDecrypted.Write(srDecrypted.ReadToEnd());
                 fsDecrypted.Flush();
                 fsDecrypted.Close();
                 fsread.Close();
